@@ -1,0 +1,14 @@
+using Agilent.Etms.Drivers;
+using Agilent.Etms.Drivers.Interfaces;
+using Agilent.Etms.MeasurementDrivers.Interfaces;
+
+using Agilent.Apa.Math;
+
+namespace Agilent.Etms.MeasurementDrivers
+{
+    /// <summary>
+    /// UNSUPPORTED and UNKNOWN stand apart from the three named families.
+    /// </summary>
+    public enum SpecAnalyzerModelType { PSA, MXA, PXA, UNSUPPORTED, UNKNOWN }; 
+
+}
