@@ -2,7 +2,6 @@ using Agilent.Etms.Drivers;
 using Agilent.Etms.Drivers.Interfaces;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
 
-using Agilent.Apa.Math;
 
 namespace Agilent.Etms.MeasurementDrivers
 {

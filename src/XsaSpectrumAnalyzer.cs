@@ -5,7 +5,6 @@ using System.Globalization;
 
 using Agilent.Etms.Drivers;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
-using Agilent.Apa.Instrument;
 using Agilent.Apa.MfgTools.MfgUtils;
 using System.ComponentModel;
 
@@ -908,7 +907,7 @@ namespace Agilent.Etms.MeasurementDrivers
             WriteDevice("SYST:PRES:TYPE FACTORY");
             // There is a fixed 5 s wait after the factory preset before OperationComplete is
             // polled.
-            MfgUtils.MiscUtils.sleep(5000);
+            MiscUtils.sleep(5000);
             OperationComplete();
             InternalReferenceOutState = true;
         }
