@@ -226,8 +226,8 @@ namespace Agilent.Etms.MeasurementDrivers
             // Tells the FunctionGeneratorToUse DC Offset directly - not through the delegate.
             double tmp = GetVoltageToSet(0, volts);
 
-            DcOffset_Volts = volts;
-            mLastSetVoltage_V = volts;
+            DcOffset_Volts = tmp;
+            mLastSetVoltage_V = tmp;
         }
 
         /// <summary>

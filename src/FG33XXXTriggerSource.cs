@@ -96,6 +96,7 @@ namespace Agilent.Etms.MeasurementDrivers
         public void SetTriggerPolarity(bool positivePolarity)
         {
             // set the polarity
+            mPositivePolarity = positivePolarity;
             if (mPositivePolarity) mSgn = 1;
             else mSgn = -1;
 

@@ -20,5 +20,14 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             Assert.Equal(new[] { "PRESET NORM", "END ON", "ARANGE ON", "TARM AUTO", "TRIG SYN", "NRDGS 1,AUTO", "NPLC 10", "DCV" },
                 meter.Written);
         }
+
+        [Fact]
+        public void MeasureModeRefusesModesOtherThanAcvAndDcv()
+        {
+            var meter = new InstrumentStandIn("HEWLETT-PACKARD,3458A,0,1");
+
+            Assert.Throws<Exception>(() => new Dmm3458A(meter).DmmMeasureMode = "OHM");
+            Assert.Empty(meter.Written);
+        }
     }
 }
