@@ -244,8 +244,8 @@ namespace Agilent.Etms.MeasurementDrivers
             // Sample interval in seconds from the MHz rate; e.g. 100 MHz gives 10 ns.
             dt = 1 / (msampleRate_MHz * 1e6);
 
-            // Hands back the buffer that Initialize created.
-            data = mdata;
+            // Hands back the RF samples computed above.
+            data = ivalues;
         }
 
         public void Preset()
@@ -612,7 +612,7 @@ namespace Agilent.Etms.MeasurementDrivers
             // Interpolates between the bracketing point and the one after it.
             int near = MiscUtils.findIndexLowerBound(mStationLossFrequencies_MHz, mCenterFrequency_MHz);
 
-            if (near >= 0 && mStationLossFrequencies_MHz.Count >= near + 1)
+            if (near >= 0 && mStationLossFrequencies_MHz.Count > near + 1)
             {
                 setLossTo = MiscUtils.linearInterpolate(mCenterFrequency_MHz,
                                                         mStationLossFrequencies_MHz[near],
