@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using Agilent.Etms.Drivers;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
 using Xunit;
@@ -17,11 +16,6 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             var analyzer = new InstrumentStandIn("Agilent Technologies,N9030A,MY123,A.14.04");
             analyzer.Answer("STAT:OPER?", "8");
             return analyzer;
-        }
-
-        private static double Number(string reply)
-        {
-            return double.Parse(reply, CultureInfo.InvariantCulture);
         }
 
         [Fact]
@@ -103,13 +97,13 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             digitizer.FrequencySet_MHz(2000);
             Assert.Equal(-5, digitizer.CurrentAmplitude());
             digitizer.RangeSet_dBm(0);
-            Assert.Equal(2 * Math.Sqrt(2) * Math.Sqrt(0.5 * Math.Pow(10, -0.25)) / 10, Number(analyzer.Setting(":DISP:WAV:VIEW2:WIND:TRAC:Y:PDIV")), 9);
+            Assert.Equal(2 * Math.Sqrt(2) * Math.Sqrt(0.5 * Math.Pow(10, -0.25)) / 10, Reply.Number(analyzer.Setting(":DISP:WAV:VIEW2:WIND:TRAC:Y:PDIV")), 9);
             Assert.Equal("20", analyzer.Setting("POWER:ATTENUATION"));
 
             // At the top of the table there is no point above to interpolate to: no loss is added.
             digitizer.FrequencySet_MHz(50000);
             digitizer.RangeSet_dBm(0);
-            Assert.Equal(0.2, Number(analyzer.Setting(":DISP:WAV:VIEW2:WIND:TRAC:Y:PDIV")), 9);
+            Assert.Equal(0.2, Reply.Number(analyzer.Setting(":DISP:WAV:VIEW2:WIND:TRAC:Y:PDIV")), 9);
         }
 
         [Fact]

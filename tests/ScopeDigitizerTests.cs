@@ -30,11 +30,6 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             scope.Answer("WAVeform:DATA?", new byte[] { (byte)'#', (byte)'0' }.Concat(codes.SelectMany(BitConverter.GetBytes)).ToArray());
         }
 
-        private static double Number(string reply)
-        {
-            return double.Parse(reply, CultureInfo.InvariantCulture);
-        }
-
         /// <summary>
         /// A scope whose external reference is off: its reference clock reads 0 whatever it is told.
         /// </summary>
@@ -61,7 +56,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             Assert.Equal("3125000000", scope.Setting(":ACQuire:SRATe"));
             Assert.Contains(":ACQuire:SRATe?", scope.Written);
             Assert.Contains("TIMebase:REFClock?", scope.Written);
-            Assert.Equal(2 * 1.25 * Math.Sqrt(0.1), Number(scope.Setting(":CHAN4:RANGE")), 9);
+            Assert.Equal(2 * 1.25 * Math.Sqrt(0.1), Reply.Number(scope.Setting(":CHAN4:RANGE")), 9);
             Assert.Equal(":DIGitize", scope.Written[scope.Written.Count - 2]);
         }
 
@@ -119,7 +114,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             Assert.Equal(0, digitizer.CurrentAmplitude(), 9);
             digitizer.RangeSet_dBm(0);
 
-            Assert.Equal(2 * 1.25 * Math.Sqrt(0.1 * Math.Pow(10, -0.3)), Number(scope.Setting(":CHAN4:RANGE")), 9);
+            Assert.Equal(2 * 1.25 * Math.Sqrt(0.1 * Math.Pow(10, -0.3)), Reply.Number(scope.Setting(":CHAN4:RANGE")), 9);
         }
 
         [Fact]
