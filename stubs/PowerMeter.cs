@@ -94,7 +94,7 @@ namespace Agilent.Etms.Drivers
 
         public void ZeroPowerMeter(PwrMtrChannel channel, DisplayUserPrompt prompt)
         {
-            Write("CAL{0}:ZERO:AUTO {1}", channel, "ONCE");
+            Write("CAL{0}:ZERO:AUTO ONCE", channel, null);
         }
         #endregion
 
