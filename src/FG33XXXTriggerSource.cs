@@ -65,7 +65,7 @@ namespace Agilent.Etms.MeasurementDrivers
 
             DirectIO.WriteDevice("OUTP1 OFF");
             DirectIO.WriteDevice("OUTP2 OFF");
-            DirectIO.WriteDevice("SOUR1:TRAC ON");
+            DirectIO.WriteDevice("SOUR1:TRAC " + (tracking ? "ON" : "OFF"));
 
             // settigns that may have change since this last init
             mPositivePolarity = positivePolarity; 
@@ -78,7 +78,7 @@ namespace Agilent.Etms.MeasurementDrivers
             else mSgn = -1;
 
             DirectIO.WriteDevice("OUTP OFF");
-            DirectIO.WriteDevice("SOUR1:TRAC ON");
+            DirectIO.WriteDevice("SOUR1:TRAC " + (tracking ? "ON" : "OFF"));
             DirectIO.WriteDevice("FUNC PULS");
             // The width argument is in microseconds and is sent in seconds.
             DirectIO.WriteDevice("FUNC:PULS:WIDT " + (width_uS * 1E-6));

@@ -222,7 +222,7 @@ namespace Agilent.Etms.MeasurementDrivers
             // is an integer.
             fB = (double)numberOfValidSamples / (double)numberOfSamples;
 
-            double f = mCenterFrequency_MHz / (fB * mBaseBandBW_MHz);
+            double f = mCenterFrequency_MHz / (fB * msampleRate_MHz);
 
             ivalues = DspMath.Resample2(1, fB, ivalues);
             qvalues = DspMath.Resample2(1, fB, qvalues);
@@ -241,8 +241,9 @@ namespace Agilent.Etms.MeasurementDrivers
                 qvalues[i] = amplitudeSamples[i] * Math.Cos(phase + 2 * Math.PI * f * i);
             }
 
-            // Sample interval in seconds from the MHz rate; e.g. 100 MHz gives 10 ns.
-            dt = 1 / (msampleRate_MHz * 1e6);
+            // Sample interval in seconds of the resampled data; e.g. 100 MHz resampled by 3.5
+            // gives about 2.86 ns.
+            dt = 1 / (msampleRate_MHz * fB * 1e6);
 
             // Hands back the RF samples computed above.
             data = ivalues;
@@ -265,6 +266,7 @@ namespace Agilent.Etms.MeasurementDrivers
 
         public void BasebandBandwidthSet_MHz(double basebandBandwidth_MHz)
         {
+            mBaseBandBW_MHz = basebandBandwidth_MHz;
 
             if (!mMaxSampleRate)
             {

@@ -349,7 +349,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 {
                     string knownModel = "";
                     knownModel = QueryDevice("*IDN?");
-                    if (knownModel.Contains("E4440A") || knownModel.Contains("E4443A") || knownModel.Contains("E4445A") || knownModel.Contains("E4446A") || knownModel.Contains("E4448A"))
+                    if (knownModel.Contains("E4440A") || knownModel.Contains("E4443A") || knownModel.Contains("E4445A") || knownModel.Contains("E4446A") || knownModel.Contains("E4447A") || knownModel.Contains("E4448A"))
                         mModelType = SpecAnalyzerModelType.PSA;
                     else if (knownModel.Contains("N9020A"))
                         mModelType = SpecAnalyzerModelType.MXA;
@@ -921,7 +921,7 @@ namespace Agilent.Etms.MeasurementDrivers
             switch (type)
             {
                 case "ALL":         // Align all (deprecated)
-                    RunAllAlignments();
+                    if (!RunAllAlignments()) return false;
                     delayTime = 0;  // The method waits itself, so an additional delay isn't needed
                     break;
                 case "RF":          // Align RF
@@ -1253,8 +1253,7 @@ namespace Agilent.Etms.MeasurementDrivers
             ReadDevice();
             int statCal = 0;
             QueryDevice("STAT:QUES:CAL?", out statCal);
-            // A nonzero questionable-calibration register means the alignment failed. Align("ALL")
-            // ignores this result and always returns true.
+            // A nonzero questionable-calibration register means the alignment failed.
             if (statCal > 0)
             {
                 return false;

@@ -11,9 +11,8 @@ namespace Agilent.Apa
         /// <summary>
         /// Down-converts real samples to I/Q: mixes with the carrier at resampleRatio cycles per
         /// sample, low-pass filters (pass edge filterLowerFreq, stop edge filterUpperFreq, both in
-        /// cycles per sample) and keeps every k-th sample, so the output spacing is
-        /// 1 / (2.5 x filterUpperFreq) input samples. A tone at the carrier with peak amplitude A
-        /// gives I/Q of magnitude A.
+        /// cycles per sample) and takes the output exactly 1 / (2.5 x filterUpperFreq) input samples
+        /// apart. A tone at the carrier with peak amplitude A gives I/Q of magnitude A.
         /// </summary>
         public static void IQCalcResample(List<double> data, double dt, double resampleRatio, double filterUpperFreq,
             double filterLowerFreq, out List<double> iData, out List<double> qData)
@@ -30,11 +29,10 @@ namespace Agilent.Apa
             }
             // Mixing halves the tone, so the gain of 2 over the kernel's DC gain restores it.
             double gain = 2 / kernel.Sum();
-            int step = Math.Max(1, (int)Math.Round(1 / (2.5 * filterUpperFreq)));
+            double step = 1 / (2.5 * filterUpperFreq);
 
-            iData = new List<double>();
-            qData = new List<double>();
-            for (int k = taps - 1; k < data.Count; k += step)
+            // The filtered I/Q at input sample k.
+            (double i, double q) Filtered(int k)
             {
                 double i = 0, q = 0;
                 for (int n = 0; n < taps; n++)
@@ -43,8 +41,21 @@ namespace Agilent.Apa
                     i += kernel[n] * data[k - n] * Math.Cos(phase);
                     q -= kernel[n] * data[k - n] * Math.Sin(phase);
                 }
-                iData.Add(i * gain);
-                qData.Add(q * gain);
+                return (i * gain, q * gain);
+            }
+
+            // Output point m lies at input position taps - 1 + m x step, interpolated linearly
+            // between the filtered samples either side of it.
+            iData = new List<double>();
+            qData = new List<double>();
+            for (int m = 0; taps - 1 + m * step <= data.Count - 1; m++)
+            {
+                double position = taps - 1 + m * step;
+                int k = (int)position;
+                var (i0, q0) = Filtered(k);
+                var (i1, q1) = k + 1 < data.Count ? Filtered(k + 1) : (i0, q0);
+                iData.Add(i0 + (position - k) * (i1 - i0));
+                qData.Add(q0 + (position - k) * (q1 - q0));
             }
         }
 

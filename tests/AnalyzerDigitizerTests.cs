@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
 using Agilent.Etms.Drivers;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
 using Xunit;
@@ -70,21 +72,33 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
         }
 
         [Fact]
-        public void RFDataHandsBackTheSamplesItComputes()
+        public void RFDataHandsBackTheToneAtTheCentrePlusTheIQOffsetAtTheSpacingItGives()
         {
             var analyzer = Analyzer();
-            analyzer.Answer("DISP:WAV:VIEW2:WIND:TRAC:Y:PDIV?", "0.2");
-            analyzer.Answer("FETCH:WAV0?", "0.3,0.4,0.3,0.4,0.3,0.4,0.3,0.4,0.3,0.4,0.3,0.4,0.3,0.4,0.3,0.4,0.3,0.4,0.3,0.4");
+            // I/Q rotating at 5 MHz, sampled at 2.5 x 80 MHz.
+            analyzer.Answer("FETCH:WAV0?", string.Join(",", Enumerable.Range(0, 200).Select(n => string.Format(CultureInfo.InvariantCulture,
+                "{0},{1}", Math.Cos(2 * Math.PI * 5 / 200.0 * n), Math.Sin(2 * Math.PI * 5 / 200.0 * n)))));
             IDigitizer digitizer = new XsaDigitizer(analyzer);
-            digitizer.SetupCapture(1000, 40, 1e-3, -10, 1.2, true, 0);
+            digitizer.SetupCapture(2600, 80, 1e-3, -6, 1.2, true, 0);
             List<double> data;
             double dt;
 
             digitizer.RFData(out data, out dt);
 
-            Assert.NotEmpty(data);
-            Assert.All(data, sample => Assert.InRange(sample, -0.5 - 1e-12, 0.5 + 1e-12));
-            Assert.Equal(1e-8, dt, 1e-20);
+            int signChanges = data.Zip(data.Skip(1), (a, b) => a * b < 0 ? 1 : 0).Sum();
+            Assert.InRange(signChanges / (2 * (data.Count - 1) * dt) / 1e6, 2603, 2607);
+        }
+
+        [Fact]
+        public void SetMaxSampleRateOffReappliesTheBandwidthGivenToInitialize()
+        {
+            var analyzer = Analyzer();
+            IDigitizer digitizer = new XsaDigitizer(analyzer);
+            digitizer.Initialize(2000, 40);
+
+            digitizer.SetMaxSampleRate(false);
+
+            Assert.Equal("WAV:SRAT 100 MHz", analyzer.Written.Last(c => c.StartsWith("WAV:SRAT ")));
         }
 
         [Fact]

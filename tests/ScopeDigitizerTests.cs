@@ -85,13 +85,15 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
         }
 
         [Fact]
-        public void AcquireDataGivesTheIQOfAToneAtTheCentreFrequency()
+        public void AcquireDataGivesTheIQOfAToneRotatingAtItsOffsetAtTheReportedSpacing()
         {
             var scope = Oscilloscope();
+            scope.Answer(":ACQuire:SRATe?", "4.75E+09");
             IDigitizer digitizer = new DsoScopeDigitizer(scope);
-            digitizer.Initialize(1000, 250);
-            // 0.2 V peak at 1000 MHz sampled at 3125 MHz, in steps of 10 uV.
-            Waveform(scope, Enumerable.Range(0, 2000).Select(n => (short)Math.Round(20000 * Math.Cos(2 * Math.PI * 0.32 * n))).ToArray(), "1E-5", "0");
+            // 4750 MHz over 2.5 x 400 MHz: the I/Q lies 4.75 input samples apart.
+            digitizer.Initialize(1500, 400);
+            // 0.2 V peak at 1540 MHz sampled at 4750 MHz, in steps of 10 uV.
+            Waveform(scope, Enumerable.Range(0, 2000).Select(n => (short)Math.Round(20000 * Math.Cos(2 * Math.PI * 1540 / 4750.0 * n))).ToArray(), "1E-5", "0");
             List<double> iData, qData;
             double timeIncrement;
 
@@ -99,7 +101,9 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
 
             Assert.True(iData.Count > 300);
             Assert.All(iData.Zip(qData, (i, q) => Math.Sqrt(i * i + q * q)), magnitude => Assert.InRange(magnitude, 0.198, 0.202));
-            Assert.Equal(1 / (2.5 * 250e6), timeIncrement, 1e-20);
+            Assert.Equal(1 / (2.5 * 400e6), timeIncrement, 1e-20);
+            double turns = Enumerable.Range(1, iData.Count - 1).Sum(n => Math.Atan2(qData[n] * iData[n - 1] - iData[n] * qData[n - 1], iData[n] * iData[n - 1] + qData[n] * qData[n - 1])) / (2 * Math.PI);
+            Assert.InRange(turns / ((iData.Count - 1) * timeIncrement) / 1e6, 39.9, 40.1);
         }
 
         [Fact]

@@ -83,6 +83,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
         #region Model and options
         [Theory]
         [InlineData("E4440A", SpecAnalyzerModelType.PSA)]
+        [InlineData("E4447A", SpecAnalyzerModelType.PSA)]
         [InlineData("N9020A", SpecAnalyzerModelType.MXA)]
         [InlineData("N9030B", SpecAnalyzerModelType.PXA)]
         [InlineData("N9010A", SpecAnalyzerModelType.UNSUPPORTED)]
@@ -113,6 +114,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
         [InlineData("E4440A", "1DS", 0.1, 3000)]
         [InlineData("E4440A", "110", 10, 26500)]
         [InlineData("E4440A", "", 99000, 0)]
+        [InlineData("E4447A", "110,123", 10, 42980)]
         [InlineData("N9030A", "P26,526", 0.1, 26500)]
         [InlineData("N9030A", "P50,550", 0.1, 50000)]
         [InlineData("N9020A", "508", 99000, 0)]

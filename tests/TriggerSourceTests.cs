@@ -28,6 +28,21 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
         }
 
         [Fact]
+        public void TriggerSetupSendsThePulseAndTheTrackingItIsGiven()
+        {
+            var generator = PulseGenerator();
+            var trigger = new FG33XXXTriggerSource(generator);
+
+            trigger.SetTriggerSetup(false, 2, 3, 1.5, false);
+            Assert.Equal("0", generator.Setting("SOUR1:TRAC"));
+            Assert.Equal(2E-6, double.Parse(generator.Setting("FUNC:PULS:WIDT"), CultureInfo.InvariantCulture), 15);
+            Assert.Equal("-3", generator.Setting("VOLT:LEV:IMM:AMPL"));
+            Assert.Equal("-1.5", generator.Setting("VOLT:LEV:IMM:OFFS"));
+            trigger.SetTriggerSetup(true, 2, 3, 1.5, true);
+            Assert.Equal("1", generator.Setting("SOUR1:TRAC"));
+        }
+
+        [Fact]
         public void ADelayIsSentAsPhaseOfThePeriod()
         {
             var generator = PulseGenerator();
