@@ -22,8 +22,8 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
                 Meter.TalkOnly = () =>
                 {
                     double volts = Generator.Setting("FUNC") == "DC"
-                        ? double.Parse(Generator.Setting("VOLT:OFFS"), CultureInfo.InvariantCulture)
-                        : double.Parse(Generator.Setting("VOLT"), CultureInfo.InvariantCulture) / 2 / Math.Sqrt(2);
+                        ? Reply.Number(Generator.Setting("VOLT:OFFS"))
+                        : Reply.Number(Generator.Setting("VOLT")) / 2 / Math.Sqrt(2);
                     return (0.95 * volts).ToString(CultureInfo.InvariantCulture);
                 };
                 Source = new DmmCorrectedFunctionGenerator(new FG33XXXFunctionGenerator(Generator), new Dmm3458A(Meter));

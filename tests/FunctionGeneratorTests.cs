@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using Agilent.Etms.Drivers;
 using Xunit;
@@ -20,7 +19,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             fg.WaveformAmplitude_Vrms = 1;
 
             Assert.Equal("1500", generator.Setting("FREQ"));
-            Assert.Equal(2 * Math.Sqrt(2), double.Parse(generator.Setting("VOLT"), CultureInfo.InvariantCulture), 12);
+            Assert.Equal(2 * Math.Sqrt(2), Reply.Number(generator.Setting("VOLT")), 12);
             Assert.Equal(1, fg.WaveformAmplitude_Vrms, 12);
         }
 

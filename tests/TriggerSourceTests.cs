@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.Linq;
 using Agilent.Etms.Drivers;
 using Xunit;
@@ -20,7 +19,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             new FG33XXXTriggerSource(generator).Preset();
 
             Assert.Equal("PULS", generator.Setting("FUNC"));
-            Assert.Equal(16E-9, double.Parse(generator.Setting("FUNC:PULS:WIDT"), CultureInfo.InvariantCulture), 15);
+            Assert.Equal(16E-9, Reply.Number(generator.Setting("FUNC:PULS:WIDT")), 15);
             Assert.Equal("5", generator.Setting("VOLT:LEV:IMM:AMPL"));
             Assert.Equal("2.5", generator.Setting("VOLT:LEV:IMM:OFFS"));
             Assert.Equal("BUS", generator.Setting("TRIG:SOUR"));
@@ -35,7 +34,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
 
             trigger.SetTriggerSetup(false, 2, 3, 1.5, false);
             Assert.Equal("0", generator.Setting("SOUR1:TRAC"));
-            Assert.Equal(2E-6, double.Parse(generator.Setting("FUNC:PULS:WIDT"), CultureInfo.InvariantCulture), 15);
+            Assert.Equal(2E-6, Reply.Number(generator.Setting("FUNC:PULS:WIDT")), 15);
             Assert.Equal("-3", generator.Setting("VOLT:LEV:IMM:AMPL"));
             Assert.Equal("-1.5", generator.Setting("VOLT:LEV:IMM:OFFS"));
             trigger.SetTriggerSetup(true, 2, 3, 1.5, true);
