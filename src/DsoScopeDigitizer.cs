@@ -511,6 +511,7 @@ namespace Agilent.Etms.MeasurementDrivers
             DateTime start = DateTime.Now;
             TimeSpan t = new TimeSpan();
             bool Queried = false;
+            bool sent = false;
             // Uses a short 100 ms I/O timeout so each poll fails quickly and the loop can retry
             // until timeout_ms. The original timeout is restored afterwards.
             int nativeTimeout = TimeOut_ms; 
@@ -520,7 +521,13 @@ namespace Agilent.Etms.MeasurementDrivers
             {
                 try
                 {
-                    QueryDevice(":TER?", out triggered);
+                    // :TER? is written only once; after a read timeout only the read is retried.
+                    if (!sent)
+                    {
+                        WriteDevice(":TER?");
+                        sent = true;
+                    }
+                    triggered = Convert.ToInt32(ReadDevice());
                     // Only bit 0 of the trigger event register is tested, as an odd value.
                     if (triggered % 2 == 1)
                     {
@@ -544,6 +551,7 @@ namespace Agilent.Etms.MeasurementDrivers
             DateTime start = DateTime.Now;
             TimeSpan t = new TimeSpan();
             bool queried = false;
+            bool sent = false;
             int nativeTimeout = TimeOut_ms; 
             TimeOut_ms = 100;
             while(!queried&&t.TotalMilliseconds<timeout_ms)
@@ -551,12 +559,11 @@ namespace Agilent.Etms.MeasurementDrivers
                 try
                 {
                     string dum = "";
-                    // *OPC? is written only once per success path; after a read timeout the flag
-                    // is cleared, so the query is written again on the next pass.
-                    if(!queried)
+                    // *OPC? is written only once; after a read timeout only the read is retried.
+                    if(!sent)
                     {
                         WriteDevice("*OPC?");
-                        queried = true;
+                        sent = true;
                     }
                     dum = ReadDevice();
                     queried = true;
@@ -607,9 +614,9 @@ namespace Agilent.Etms.MeasurementDrivers
             
             WriteDevice("RUN");
             // Widens the range by 0.5 dB per step while the reading exceeds the current RMS scale
-            // or is above 5 V, which is treated as overrange. The loop does not stop if the
-            // reading never falls.
-            while(resultLevel > 5||resultLevel>voltsPerDiv )
+            // or is above 5 V, which is treated as overrange. It stops once the scale passes 5 V,
+            // since a wider range can hold no more valid readings.
+            while((resultLevel > 5||resultLevel>voltsPerDiv) && voltsPerDiv <= 5)
             {
                 cAmp += 0.5;
                 

@@ -72,6 +72,8 @@ namespace Agilent.Etms.MeasurementDrivers
             {
                 // make sure to select Channel1 for meters with only 1 channel
                 string meterID = "";
+                // The cached model number belongs to the previous channel.
+                this.mModelNumber = "";
                 // Every set of Channel queries the meter's identity first, so setting it needs a
                 // live connection even when the value does not change.
                 this.PowerMeter.DirectIOCommands.WriteDevice("*idn?");
@@ -96,8 +98,8 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             get
             {
-                // The model number is queried once and cached after the first non-empty reply.
-                // Later reads return the cached text even if Channel changes.
+                // The model number is queried once and cached after the first non-empty reply,
+                // until Channel is set again.
                 if (string.IsNullOrEmpty(this.mModelNumber))
                 {
                     var command = new StringBuilder("SERVice:SENSor");
@@ -628,8 +630,8 @@ namespace Agilent.Etms.MeasurementDrivers
 
         void IMeasurePower.FrequencySet(double frequency, string frequencyUnits = "MHz")
         {
-            // The value is always treated as MHz. The frequencyUnits argument is not read here.
-            this.Frequency_MHz = frequency;
+            // The value is scaled from its units to MHz; e.g. 2 GHz gives 2000 MHz.
+            this.Frequency_MHz = FrequencyUnits.ToMHz(frequency, frequencyUnits);
         }
 
         double IMeasurePower.MeasurePower()

@@ -77,14 +77,14 @@ namespace Agilent.Etms.MeasurementDrivers
                 attenuator = Math.Max(0, 15 + range_dBm - preampThreshold);
                 WriteDevice(string.Format("POW:GAIN ON"));
                 WriteDevice(string.Format("POW:GAIN:BAND FULL"));
-                WriteDevice(string.Format("POWER:ATTENUATION {0} DB", attenuator));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "POWER:ATTENUATION {0} DB", attenuator));
             }
             else
             {
                 // Without the preamp, e.g. range -10 dBm gives 10 dB of attenuation, and 0 dB for
                 // anything at or below -20 dBm.
                 attenuator = Math.Max(0, 20 + range_dBm);
-                WriteDevice(string.Format("POWER:ATTENUATION {0} DB", attenuator));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "POWER:ATTENUATION {0} DB", attenuator));
                 WriteDevice(string.Format("POW:GAIN OFF", attenuator));
             }
 
@@ -110,7 +110,7 @@ namespace Agilent.Etms.MeasurementDrivers
             // Must come after Initialize so that the center frequency it uses for the loss lookup
             // is the new one.
             RangeSet_dBm(stopAmp_dBm);
-            TriggerSetup("External", 1.2, posSlope, delay_us);
+            TriggerSetup("External", level, posSlope, delay_us);
             Init();
 
             Thread.Sleep(250);
@@ -238,7 +238,7 @@ namespace Agilent.Etms.MeasurementDrivers
             {
                 phase = Math.Atan2(qvalues[i], ivalues[i]);
                 ivalues[i] = amplitudeSamples[i] * Math.Cos(phase + 2 * Math.PI * f * i);
-                qvalues[i] = amplitudeSamples[i] * Math.Cos(phase + 2 * Math.PI * f * i);
+                qvalues[i] = amplitudeSamples[i] * Math.Sin(phase + 2 * Math.PI * f * i);
             }
 
             // Sample interval in seconds of the resampled data; e.g. 100 MHz resampled by 3.5
@@ -310,7 +310,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 case "Video":
                     trigSourceName = "VID";
                     WriteDevice("TRIG:SOUR " + trigSourceName);
-                    if (level != null) WriteDevice(string.Format("TRIG:{0}:LEV {1}", trigSourceName, level));
+                    if (level != null) WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV {1}", trigSourceName, level));
                     break;
 
                 case "External":
@@ -318,7 +318,7 @@ namespace Agilent.Etms.MeasurementDrivers
                     // External triggering uses the waveform-specific trigger source command, while
                     // the other cases use the generic one.
                     WriteDevice("TRIG:WAV:SOUR " + trigSourceName);
-                    if (level != null) WriteDevice(string.Format("TRIG:{0}:LEV {1}", trigSourceName, level));
+                    if (level != null) WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV {1}", trigSourceName, level));
 
 
                     //suggested external trigger setting
@@ -329,7 +329,7 @@ namespace Agilent.Etms.MeasurementDrivers
                     trigSourceName = "RFB";
                     WriteDevice("TRIG:SOUR " + trigSourceName);
                     WriteDevice(string.Format("TRIG:{0}:LEV:TYPE ABS", trigSourceName));
-                    if (level != null) WriteDevice(string.Format("TRIG:{0}:LEV:ABS {1}", trigSourceName, level));
+                    if (level != null) WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV:ABS {1}", trigSourceName, level));
                     break;
 
                 default:
@@ -346,7 +346,7 @@ namespace Agilent.Etms.MeasurementDrivers
             if (delay_us != null)
             {
                 WriteDevice(string.Format("TRIG:{0}:DEL:STAT 1", trigSourceName));
-                WriteDevice(string.Format("TRIG:{0}:DEL {1} us", trigSourceName, delay_us));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:DEL {1} us", trigSourceName, delay_us));
             }
             else if (triggerType != "FreeRun")
             {
@@ -381,8 +381,8 @@ namespace Agilent.Etms.MeasurementDrivers
             // The reply alternates I,Q values; an odd trailing value is left out.
             for (int i = 0; i < strData.Length - 1; i += 2)
             {
-                iData.Add(Convert.ToDouble(strData[i]));
-                qData.Add(Convert.ToDouble(strData[i + 1]));
+                iData.Add(Convert.ToDouble(strData[i], CultureInfo.InvariantCulture));
+                qData.Add(Convert.ToDouble(strData[i + 1], CultureInfo.InvariantCulture));
             }
         }
 
@@ -432,8 +432,8 @@ namespace Agilent.Etms.MeasurementDrivers
             mrangePerDiv = (max_V - min_V) / 10;
 
             double ref_V = (max_V + min_V) / 2;
-            WriteDevice(":DISP:WAV:VIEW2:WIND:TRAC:Y:RLEV " + ref_V);
-            WriteDevice(":DISP:WAV:VIEW2:WIND:TRAC:Y:PDIV " + mrangePerDiv);
+            WriteDevice(":DISP:WAV:VIEW2:WIND:TRAC:Y:RLEV " + ref_V.ToString(CultureInfo.InvariantCulture));
+            WriteDevice(":DISP:WAV:VIEW2:WIND:TRAC:Y:PDIV " + mrangePerDiv.ToString(CultureInfo.InvariantCulture));
             WriteDevice(":SENSe:VOLT:IQ:RANGE:UPP 1");
         }
 
@@ -447,6 +447,7 @@ namespace Agilent.Etms.MeasurementDrivers
             DateTime startTime = System.DateTime.Now;
             TimeSpan duration = new TimeSpan();
             bool bOnce = false;
+            bool sent = false;
 
             int timeout0 = this.TimeOut_ms;
             this.TimeOut_ms = 100;
@@ -457,7 +458,13 @@ namespace Agilent.Etms.MeasurementDrivers
             {
                 try
                 {
-                    QueryDevice(":STATus:OPERation:CONDition?", out stat);
+                    // The query is written only once; after a read timeout only the read is retried.
+                    if (!sent)
+                    {
+                        WriteDevice(":STATus:OPERation:CONDition?");
+                        sent = true;
+                    }
+                    stat = Convert.ToInt32(ReadDevice());
                     if (stat == 0)
                         trigged = true;
                     else
@@ -487,6 +494,7 @@ namespace Agilent.Etms.MeasurementDrivers
             DateTime startTime = System.DateTime.Now;
             TimeSpan duration = new TimeSpan();
             bool bOnce = false;
+            bool sent = false;
 
             int timeout0 = this.TimeOut_ms;
             this.TimeOut_ms = 100;
@@ -496,11 +504,12 @@ namespace Agilent.Etms.MeasurementDrivers
                 try
                 {
                     string s = "";
-                    if (!bOnce)
+                    // Written only once; after a read timeout only the read is retried.
+                    if (!sent)
                     {
                         //"*OPC?", return a "1"
                         WriteDevice("*OPC?");
-                        bOnce = true;
+                        sent = true;
                     }
 
                     s = ReadDevice();
@@ -535,7 +544,7 @@ namespace Agilent.Etms.MeasurementDrivers
             FrequencySet_MHz(mCenterFrequency_MHz); OperationComplete();
             WriteDevice("BWID:AUTO ON");
             WriteDevice("FREQ:SPAN 1MHz");
-            WriteDevice("DISP:WIND:TRAC:Y:RLEV " + (mStopAmpdBm + 10) + " dBm");
+            WriteDevice("DISP:WIND:TRAC:Y:RLEV " + (mStopAmpdBm + 10).ToString(CultureInfo.InvariantCulture) + " dBm");
             WriteDevice("INIT:CONT OFF");
             WriteDevice("INIT:IMM"); OperationComplete();
             WriteDevice("CALC:MARK1:MAX");
@@ -559,7 +568,7 @@ namespace Agilent.Etms.MeasurementDrivers
 
                 duration = System.DateTime.Now - startTime;
             }
-            if (duration.TotalMilliseconds > 5000) {  throw new Exception("Marker Failure after 5 seconds of Attempts"); }
+            if (!bOnce) {  throw new Exception("Marker Failure after 5 seconds of Attempts"); }
 
             QueryDevice("CALC:MARK1:Y?", out dut_PowerLevel);
 

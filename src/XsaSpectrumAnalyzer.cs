@@ -229,7 +229,7 @@ namespace Agilent.Etms.MeasurementDrivers
             set
             {
                 WriteDevice("CALC:MARK:PEAK:THR:STATE 1");
-                WriteDevice("CALC:MARK:PEAK:THR " + value);
+                WriteDevice("CALC:MARK:PEAK:THR " + value.ToString(CultureInfo.InvariantCulture));
             }
         }
 
@@ -780,7 +780,7 @@ namespace Agilent.Etms.MeasurementDrivers
 
         public void MarkerToXPosition(double position)
         {
-            WriteDevice(String.Format("CALC:MARK:X {0}", position));
+            WriteDevice(String.Format(CultureInfo.InvariantCulture, "CALC:MARK:X {0}", position));
         }
 
         public void MarkerToPeak()
@@ -1001,15 +1001,14 @@ namespace Agilent.Etms.MeasurementDrivers
                     break;
                 }
             }
+            // The original timeout is restored before parsing, so it holds even if parsing throws.
+            this.TimeOut_ms = origTimeout;
             // The trace is a comma-separated list. Only the first "points" values are converted,
             // and "points" comes from the point count queried above. If fewer values arrive than
             // that count, indexing reading[k] throws.
             string[] reading = trace.Split(new char[] { ',' });
             for (int k = 0; k < points; k++)
                 data[k] = Convert.ToDouble(reading[k], CultureInfo.InvariantCulture);
-            // The original timeout is restored only on the normal path. If parsing throws, the 500
-            // ms timeout stays in effect.
-            this.TimeOut_ms = origTimeout;
             return data;
         }
 
@@ -1065,28 +1064,28 @@ namespace Agilent.Etms.MeasurementDrivers
                     {
                         triggerSourceStr = "VID";
                         WriteDevice("TRIG:SOUR " + triggerSourceStr);
-                        if (level != null) WriteDevice(string.Format("TRIG:{0}:LEV {1}", triggerSourceStr, level));
+                        if (level != null) WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV {1}", triggerSourceStr, level));
                         break;
                     }
                 case "External":
                     {
                         triggerSourceStr = "EXT";
                         WriteDevice("TRIG:SOUR " + triggerSourceStr);
-                        if (level != null) WriteDevice(string.Format("TRIG:{0}:LEV {1}", triggerSourceStr, level));
+                        if (level != null) WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV {1}", triggerSourceStr, level));
                         break;
                     }
                 case "External1":
                     {
                         triggerSourceStr = "EXT1";
                         WriteDevice("TRIG:SOUR " + triggerSourceStr);
-                        if (level != null) WriteDevice(string.Format("TRIG:{0}:LEV {1}", triggerSourceStr, level));
+                        if (level != null) WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV {1}", triggerSourceStr, level));
                         break;
                     }
                 case "External2":
                     {
                         triggerSourceStr = "EXT2";
                         WriteDevice("TRIG:SOUR " + triggerSourceStr);
-                        if (level != null) WriteDevice(string.Format("TRIG:{0}:LEV {1}", triggerSourceStr, level));
+                        if (level != null) WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV {1}", triggerSourceStr, level));
                         break;
                     }
                 case "RFBurst":
@@ -1095,7 +1094,7 @@ namespace Agilent.Etms.MeasurementDrivers
                         triggerSourceStr = "RFB";
                         WriteDevice("TRIG:SOUR " + triggerSourceStr);
                         WriteDevice(string.Format("TRIG:{0}:LEV:TYPE ABS", triggerSourceStr));
-                        if (level != null) WriteDevice(string.Format("TRIG:{0}:LEV:ABS {1}", triggerSourceStr, level));
+                        if (level != null) WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV:ABS {1}", triggerSourceStr, level));
                         break;
                     }
                 case "RelRFBurst":
@@ -1103,7 +1102,7 @@ namespace Agilent.Etms.MeasurementDrivers
                         triggerSourceStr = "RFB";
                         WriteDevice("TRIG:SOUR " + triggerSourceStr);
                         WriteDevice(string.Format("TRIG:{0}:LEV:TYPE REL", triggerSourceStr));
-                        if (level != null) WriteDevice(string.Format("TRIG:{0}:LEV:REL {1}", triggerSourceStr, level));
+                        if (level != null) WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:LEV:REL {1}", triggerSourceStr, level));
                         break;
                     }
                 default:
@@ -1123,7 +1122,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 // A delay given in µs enables the trigger delay. When no delay is given, the delay
                 // is disabled for every source except free run.
                 WriteDevice(string.Format("TRIG:{0}:DEL:STAT 1", triggerSourceStr));
-                WriteDevice(string.Format("TRIG:{0}:DEL {1} us", triggerSourceStr, delay_us));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "TRIG:{0}:DEL {1} us", triggerSourceStr, delay_us));
             }
             else if (triggerType != "FreeRun")
             {
@@ -1135,21 +1134,19 @@ namespace Agilent.Etms.MeasurementDrivers
          * The result holds one row per peak: frequency in column 0, amplitude in column 1. */
         public double[,] GetPeaks(double threshold, double excursion)
         {
-            string peakStr = QueryDevice(String.Format(":CALC:DATA:PEAKS? {0},{1},FREQ", threshold, excursion));
+            string peakStr = QueryDevice(String.Format(CultureInfo.InvariantCulture, ":CALC:DATA:PEAKS? {0},{1},FREQ", threshold, excursion));
             List<string> peakList = new List<string>(peakStr.Split(new char[] { ',' }));
             // The first field of the reply is the peak count, parsed as a double and then narrowed
             // to Int16, so a reply of "3.0,..." gives three rows. The count is removed from the
             // list before the pairs are read, so pair i sits at list indices 2i and 2i+1.
-            double[,] peaks = new double[Convert.ToInt16(Convert.ToDouble(peakList[0])), 2];
+            double[,] peaks = new double[Convert.ToInt16(Convert.ToDouble(peakList[0], CultureInfo.InvariantCulture)), 2];
             peakList.RemoveAt(0);
             // peaks.Length counts every cell of the two-column array, so halving it gives the row
             // count. For example, 3 peaks give Length 6 and the loop runs i = 0..2.
             for (int i = 0; i < peaks.Length / 2; i++)
             {
-                // These conversions use the current culture, unlike most parsing in this class,
-                // which passes InvariantCulture.
-                peaks[i, 0] = Convert.ToDouble(peakList[2 * i]);
-                peaks[i, 1] = Convert.ToDouble(peakList[2 * i + 1]);
+                peaks[i, 0] = Convert.ToDouble(peakList[2 * i], CultureInfo.InvariantCulture);
+                peaks[i, 1] = Convert.ToDouble(peakList[2 * i + 1], CultureInfo.InvariantCulture);
             }
             return peaks;
         }
@@ -1174,8 +1171,8 @@ namespace Agilent.Etms.MeasurementDrivers
 
         void IMeasurePower.FrequencySet(double frequency, string frequencyUnits)
         {
-            // this is in MHz
-            Frequency_MHz = frequency;
+            // this is in MHz once scaled from its units
+            Frequency_MHz = FrequencyUnits.ToMHz(frequency, frequencyUnits);
         }
 
         double IMeasurePower.MeasurePower()

@@ -144,5 +144,21 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             analyzer.Answer(":STATus:OPERation:CONDition?", "16");
             Assert.False(digitizer.Triggered(1000));
         }
+
+        [Fact]
+        public void AReplyLateForTheShortTimeoutIsWaitedForWithoutAskingAgain()
+        {
+            var slow = new SlowReply(Analyzer());
+            var digitizer = new XsaDigitizer(slow);
+            slow.Instrument.Answer(":STATus:OPERation:CONDition?", "0");
+
+            slow.Timeouts = 1;
+            Assert.True(digitizer.OperationComplete(1000));
+            slow.Timeouts = 1;
+            Assert.True(digitizer.Triggered(1000));
+
+            Assert.Single(slow.Instrument.Written, "*OPC?");
+            Assert.Single(slow.Instrument.Written, ":STATus:OPERation:CONDition?");
+        }
     }
 }

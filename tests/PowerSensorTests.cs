@@ -176,6 +176,8 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             Assert.Equal(5000, meter.TimeOut_ms);
             Assert.Contains("*RST", meter.Written);
             Assert.Equal("1000000000", meter.Setting("SENS1:FREQ"));
+            power.FrequencySet(2, "GHz");
+            Assert.Equal("2000000000", meter.Setting("SENS1:FREQ"));
             Assert.Equal(-11.25, power.MeasurePower());
         }
     }

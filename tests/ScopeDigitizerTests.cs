@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Threading.Tasks;
 using Agilent.Etms.Drivers;
 using Agilent.Etms.Drivers.Interfaces;
 using Agilent.Etms.MeasurementDrivers.Interfaces;
@@ -122,6 +123,21 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
         }
 
         [Fact]
+        public void CurrentAmplitudeStopsWideningTheRangeOnceItsScalePassesFiveVolts()
+        {
+            var scope = Oscilloscope();
+            IDigitizer digitizer = new DsoScopeDigitizer(scope);
+            digitizer.FrequencySet_MHz(1000);
+            digitizer.RangeSet_dBm(20);
+            scope.Answer("MEASure:RESults?", "6");
+
+            var measuring = Task.Run(() => digitizer.CurrentAmplitude());
+
+            Assert.True(measuring.Wait(30000));
+            Assert.Equal(10 * Math.Log10(1000 * 36 / 50.0), measuring.Result, 9);
+        }
+
+        [Fact]
         public void CalibrateRangeOverFreqCallsTheCallbackAtEachStep()
         {
             var scope = Oscilloscope();
@@ -167,6 +183,22 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             Assert.False(digitizer.Triggered(1000));
             digitizer.CleanUp();
             Assert.Equal(new[] { "*RST", ":WAVeform:STReaming 0" }, scope.Written.Skip(scope.Written.Count - 2));
+        }
+
+        [Fact]
+        public void AReplyLateForTheShortTimeoutIsWaitedForWithoutAskingAgain()
+        {
+            var slow = new SlowReply(Oscilloscope());
+            var digitizer = new DsoScopeDigitizer(slow);
+            slow.Instrument.Answer(":TER?", "1");
+
+            slow.Timeouts = 1;
+            Assert.True(digitizer.OperationComplete(1000));
+            slow.Timeouts = 1;
+            Assert.True(digitizer.Triggered(1000));
+
+            Assert.Single(slow.Instrument.Written, "*OPC?");
+            Assert.Single(slow.Instrument.Written, ":TER?");
         }
     }
 }

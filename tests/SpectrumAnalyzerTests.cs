@@ -236,6 +236,30 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
             Assert.Equal(new double[,] { { 1e9, -10.5 }, { 2e9, -20.25 } }, peaks);
             Assert.Equal(":CALC:DATA:PEAKS? -80,3,FREQ", analyzer.Written.Last());
         }
+
+        [Fact]
+        public void FractionalNumbersKeepTheirDecimalPointUnderACommaCulture()
+        {
+            var analyzer = Analyzer();
+            analyzer.Answer(":CALC:DATA:PEAKS?", "1,1000000000.5,-10.5");
+            var sa = new XsaSpectrumAnalyzer(analyzer);
+            double[,] peaks = null;
+
+            Culture.WithDecimalComma(() =>
+            {
+                sa.PeakSearchThreshold = -70.5;
+                sa.MarkerToXPosition(1000.5);
+                sa.TriggerSetup(SpectrumAnalyzerTriggerType.Video, -20.5, null, 2.5);
+                peaks = sa.GetPeaks(-80.5, 3);
+            });
+
+            Assert.Equal("-70.5", analyzer.Setting("CALC:MARK:PEAK:THR"));
+            Assert.Equal("1000.5", analyzer.Setting("CALC:MARK:X"));
+            Assert.Equal("-20.5", analyzer.Setting("TRIG:VID:LEV"));
+            Assert.Equal(2.5e-6, Reply.Number(analyzer.Setting("TRIG:VID:DEL")), 15);
+            Assert.Equal(":CALC:DATA:PEAKS? -80.5,3,FREQ", analyzer.Written.Last());
+            Assert.Equal(new double[,] { { 1000000000.5, -10.5 } }, peaks);
+        }
         #endregion
 
         #region Presets, alignment and triggers
@@ -350,6 +374,8 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
 
             Assert.Equal(-23.5, power.MeasurePower());
             Assert.Equal("1800000000", analyzer.Setting("FREQ:CENT"));
+            power.FrequencySet(2.5, "GHz");
+            Assert.Equal("2500000000", analyzer.Setting("FREQ:CENT"));
             Assert.Equal("INIT", analyzer.Written[1]);
         }
         #endregion
