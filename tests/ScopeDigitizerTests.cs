@@ -123,7 +123,7 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
         }
 
         [Fact]
-        public void CurrentAmplitudeStopsWideningTheRangeOnceItsScalePassesFiveVolts()
+        public async Task CurrentAmplitudeStopsWideningTheRangeOnceItsScalePassesFiveVolts()
         {
             var scope = Oscilloscope();
             IDigitizer digitizer = new DsoScopeDigitizer(scope);
@@ -133,8 +133,8 @@ namespace Agilent.Etms.MeasurementDrivers.Tests
 
             var measuring = Task.Run(() => digitizer.CurrentAmplitude());
 
-            Assert.True(measuring.Wait(30000));
-            Assert.Equal(10 * Math.Log10(1000 * 36 / 50.0), measuring.Result, 9);
+            Assert.Same(measuring, await Task.WhenAny(measuring, Task.Delay(30000)));
+            Assert.Equal(10 * Math.Log10(1000 * 36 / 50.0), await measuring, 9);
         }
 
         [Fact]
