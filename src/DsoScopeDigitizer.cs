@@ -92,7 +92,7 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             int numPoints;
 
-            AquireCommon(out numPoints, out data);
+            AcquireCommon(out numPoints, out data);
             // Sample spacing in seconds; for example, 1000 MHz gives 1e-9 s.
             dt = 1.0 / (mSampleRate_MHz * 1e6);
         }
@@ -122,7 +122,7 @@ namespace Agilent.Etms.MeasurementDrivers
 
             WriteDevice(":ACQuire:MODE RTIMe");
             // WORD format and LSBFirst byte order match the 16-bit little-endian decode in
-            // AquireCommon; changing either breaks that parsing.
+            // AcquireCommon; changing either breaks that parsing.
             WriteDevice(":WAVeform:FORMat WORD");
             WriteDevice(":ACQuire:INTerpolate OFF");
             WriteDevice(":WAVeform:SOURce " + MeasurementChannel);
@@ -207,7 +207,7 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             int numPoints;
             List<double> rfData;
-            AquireCommon(out numPoints, out rfData);
+            AcquireCommon(out numPoints, out rfData);
             // Determine a resampling Factor
             double resampleRatio = mFrequencySet_MHz / mSampleRate_MHz;
 
@@ -221,7 +221,7 @@ namespace Agilent.Etms.MeasurementDrivers
             if (resampleRatio < filterLowerFreq_MHz)
                 filterLowerFreq_MHz = resampleRatio / 4;
 
-            Agilent.Apa.DspMath.IQCalcResample(
+            DspMath.IQCalcResample(
                 rfData, 
                 1.0 / (mSampleRate_MHz * 1e6), 
                 resampleRatio, 
@@ -238,14 +238,14 @@ namespace Agilent.Etms.MeasurementDrivers
             timeIncrement_S = 1.0 / (2.5 * mBaseBandBW_MHz * 1e6);
         }
 
-        private void AquireCommon(out int numPoints, out List<double> data)
+        private void AcquireCommon(out int numPoints, out List<double> data)
         {
             WriteDevice(":" + MeasurementChannel + ":DISPlay ON");
 
-            double tmppnts;
-            QueryDevice(":ACQuire:POINts?", out tmppnts);
+            double points;
+            QueryDevice(":ACQuire:POINts?", out points);
             // The point count bounds both the raw read size and the decode loop.
-            numPoints = Convert.ToInt32(tmppnts);
+            numPoints = Convert.ToInt32(points);
             IOErrorCheck();
 
             double yFactor;
@@ -278,12 +278,11 @@ namespace Agilent.Etms.MeasurementDrivers
             // Read data from the device.
             // The block header is skipped up to and including the first '0',
             // after which the 16-bit samples follow.
-            byte[] traceScratch = 
-                                  ((StandAloneVisaInstrumentBase)this).DirectIO.ReadBytes(2 * numPoints + 2);
+            byte[] traceScratch = DirectIO.ReadBytes(2 * numPoints + 2);
             // Byte 48 is ASCII '0'. If no '0' is present, FindIndex returns -1 and decoding starts
             // at index 0.
             int index = Array.FindIndex<byte>(traceScratch, b=>b == 48)+1;
-            byte[] sample = new byte[] { new byte(), new byte() };
+            byte[] sample = new byte[2];
 
             do
             {
@@ -363,7 +362,7 @@ namespace Agilent.Etms.MeasurementDrivers
             base.Reset();
             WriteDevice("*IDN?");
             // The identity reply is read and discarded so it does not remain in the output queue.
-            string s = ReadDevice();
+            ReadDevice();
             InitializeVariables();
         }
         #region Digitizer time specifics Functions (MeasTime and TimeAxis)
@@ -510,14 +509,14 @@ namespace Agilent.Etms.MeasurementDrivers
             int triggered=0;
             DateTime start = DateTime.Now;
             TimeSpan t = new TimeSpan();
-            bool Queried = false;
+            bool queried = false;
             bool sent = false;
             // Uses a short 100 ms I/O timeout so each poll fails quickly and the loop can retry
             // until timeout_ms. The original timeout is restored afterwards.
             int nativeTimeout = TimeOut_ms; 
             TimeOut_ms = 100;
             bool result = false;
-            while(!Queried&&t.TotalMilliseconds<timeout_ms)
+            while(!queried&&t.TotalMilliseconds<timeout_ms)
             {
                 try
                 {
@@ -534,11 +533,11 @@ namespace Agilent.Etms.MeasurementDrivers
                         result = true;
                     }
                     else result = false;
-                    Queried = true;
+                    queried = true;
                 }
                 catch
                 {
-                    Queried = false;
+                    queried = false;
                 }
                 t = DateTime.Now - start;
             }
@@ -558,14 +557,13 @@ namespace Agilent.Etms.MeasurementDrivers
             {
                 try
                 {
-                    string dum = "";
                     // *OPC? is written only once; after a read timeout only the read is retried.
                     if(!sent)
                     {
                         WriteDevice("*OPC?");
                         sent = true;
                     }
-                    dum = ReadDevice();
+                    ReadDevice();
                     queried = true;
                 }
                 catch
@@ -586,7 +584,7 @@ namespace Agilent.Etms.MeasurementDrivers
         /// <returns></returns>
         public double CurrentAmplitude()
         {
-            double powerse = 0.0;
+            double power_dBm = 0.0;
             double tmpStopAmp_dBm = mStopAmp_dBm;
             // Starts the search 6 dB below the requested stop level so the first vertical range is
             // tight.
@@ -610,7 +608,7 @@ namespace Agilent.Etms.MeasurementDrivers
             WriteDevice("STOP");
             // Converts RMS volts into dBm at 50 ohms: 10 * log10(1000 * V^2 / 50). For example,
             // 0.2236 V gives 0 dBm.
-            powerse = 10 * Math.Log10(1000 * Math.Pow(resultLevel, 2) / 50);
+            power_dBm = 10 * Math.Log10(1000 * Math.Pow(resultLevel, 2) / 50);
             
             WriteDevice("RUN");
             // Widens the range by 0.5 dB per step while the reading exceeds the current RMS scale
@@ -626,11 +624,11 @@ namespace Agilent.Etms.MeasurementDrivers
                 Thread.Sleep(100);
                 OperationComplete();
                 QueryDevice("MEASure:RESults?", out resultLevel);
-                powerse = 10 * Math.Log10(1000 * Math.Pow(resultLevel, 2) / 50);
+                power_dBm = 10 * Math.Log10(1000 * Math.Pow(resultLevel, 2) / 50);
             }            
             #region Second check the power (to make sure we're in range and the pulse did not fizzle out.)
             WriteDevice("MEASure:VRMS DISPlay,AC,"+MeasurementChannel);
-            System.Threading.Thread.Sleep(100);
+            Thread.Sleep(100);
             OperationComplete();
             WriteDevice("MEASure:STATistics MEAN");
                 QueryDevice("MEASure:RESults?", out resultLevel);
@@ -642,13 +640,13 @@ namespace Agilent.Etms.MeasurementDrivers
             // computed power is returned.
             if (resultLevel <= 5.0)
             {
-                powerse = 10 * Math.Log10(1000 * Math.Pow(resultLevel, 2) / 50);
+                power_dBm = 10 * Math.Log10(1000 * Math.Pow(resultLevel, 2) / 50);
 
                 // Record the station loss at this frequency
-                RecordLoss(powerse - tmpStopAmp_dBm);
+                RecordLoss(power_dBm - tmpStopAmp_dBm);
             }
 
-            return powerse;
+            return power_dBm;
         }
         #region Digitizer Calibration Functions (Station Loss, CalRangeOverFreq)
         List<double> mStationLoss = new List<double>();
@@ -717,15 +715,14 @@ namespace Agilent.Etms.MeasurementDrivers
                 var steps = ArrayMath.MathOperationScalar(
                          ArrayMath.IncrementFromZero(
                                 numSteps,
-                                (stopFreq_MHz - startFreq_MHz) /(double) numSteps),
+                                (stopFreq_MHz - startFreq_MHz) / numSteps),
                                 startFreq_MHz, '+');
                 
                 foreach(double fq in steps)
                 {
-                    double i = (double) fq;
-                    SetDUT(i,0.0);
+                    SetDUT(fq,0.0);
 
-                    mFrequencySet_MHz = i;
+                    mFrequencySet_MHz = fq;
                     this.FrequencySet_MHz(mFrequencySet_MHz); // This also sets the Sample rate based on internal variables
                     
                     // Ranges for 0 dBm using the current loss table, then measures;
