@@ -75,8 +75,8 @@ namespace Agilent.Etms.MeasurementDrivers
                 // With the preamp on, e.g. range -50 dBm gives 15 - 50 + 40 = 5 dB, clamped so it
                 // never goes below 0 dB.
                 attenuator = Math.Max(0, 15 + range_dBm - preampThreshold);
-                WriteDevice(string.Format("POW:GAIN ON"));
-                WriteDevice(string.Format("POW:GAIN:BAND FULL"));
+                WriteDevice("POW:GAIN ON");
+                WriteDevice("POW:GAIN:BAND FULL");
                 WriteDevice(string.Format(CultureInfo.InvariantCulture, "POWER:ATTENUATION {0} DB", attenuator));
             }
             else
@@ -85,7 +85,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 // anything at or below -20 dBm.
                 attenuator = Math.Max(0, 20 + range_dBm);
                 WriteDevice(string.Format(CultureInfo.InvariantCulture, "POWER:ATTENUATION {0} DB", attenuator));
-                WriteDevice(string.Format("POW:GAIN OFF", attenuator));
+                WriteDevice("POW:GAIN OFF");
             }
 
             // When Att is changed w/ imm mode, the power level changes in the half second range.
@@ -94,7 +94,7 @@ namespace Agilent.Etms.MeasurementDrivers
             // Reads the attenuator back; a mismatch is only logged and the method carries on.
             QueryDevice("POWER:ATTENUATION?", out readVal);
             if (attenuator.CompareTo(readVal) != 0)
-                mCommonLib.LogInfo(Agilent.Apa.MfgTools.MfgUtils.LogVerbosityEnum.Basic, String.Format("Failed to Set PXA Attenuator to {0} dB", attenuator));
+                mCommonLib.LogInfo(LogVerbosityEnum.Basic, String.Format("Failed to Set PXA Attenuator to {0} dB", attenuator));
         }
 
         /// <summary>
@@ -220,7 +220,7 @@ namespace Agilent.Etms.MeasurementDrivers
             long numberOfValidSamples = (int)Math.Floor(numberOfSamples * fB);
             // Recomputes the factor from a whole number of output samples, so the resampled length
             // is an integer.
-            fB = (double)numberOfValidSamples / (double)numberOfSamples;
+            fB = (double)numberOfValidSamples / numberOfSamples;
 
             double f = mCenterFrequency_MHz / (fB * msampleRate_MHz);
 
@@ -231,7 +231,7 @@ namespace Agilent.Etms.MeasurementDrivers
             ivalues = ivalues.GetRange((int)fB + 1, (ivalues.Count) - ((int)fB + 1));
             qvalues = qvalues.GetRange((int)fB + 1, (qvalues.Count) - ((int)fB + 1));
 
-            System.Collections.Generic.List<double> amplitudeSamples = DspMath.Amplitude(qvalues, ivalues, false);
+            List<double> amplitudeSamples = DspMath.Amplitude(qvalues, ivalues, false);
 
             double phase = 0;
             for (int i = 0; i < amplitudeSamples.Count(); ++i)
@@ -366,18 +366,16 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             iData = new List<double>();
             qData = new List<double>();
-            List<double> amp = new List<double>();
+            double perDivision;
 
-            double temp;
-
-            QueryDevice("DISP:WAV:VIEW2:WIND:TRAC:Y:PDIV?", out temp);
+            QueryDevice("DISP:WAV:VIEW2:WIND:TRAC:Y:PDIV?", out perDivision);
             // Derives a volts-per-count scale from the per-division setting read back from the
             // instrument.
-            double voltsPerCount = Math.Sqrt(50 * .001 * Math.Pow(10, temp / 20)) / 2;
+            double voltsPerCount = Math.Sqrt(50 * .001 * Math.Pow(10, perDivision / 20)) / 2;
 
             WriteDevice(":FORMat:DATA ASCii");
-            string DataTemp = QueryDevice("FETCH:WAV0?");
-            string[] strData = DataTemp.Split(',');
+            string reply = QueryDevice("FETCH:WAV0?");
+            string[] strData = reply.Split(',');
             // The reply alternates I,Q values; an odd trailing value is left out.
             for (int i = 0; i < strData.Length - 1; i += 2)
             {
@@ -444,7 +442,7 @@ namespace Agilent.Etms.MeasurementDrivers
         public bool Triggered(int timeout_ms)
         {
             int stat;
-            DateTime startTime = System.DateTime.Now;
+            DateTime startTime = DateTime.Now;
             TimeSpan duration = new TimeSpan();
             bool bOnce = false;
             bool sent = false;
@@ -477,7 +475,7 @@ namespace Agilent.Etms.MeasurementDrivers
                     bOnce = false;
                 }
 
-                duration = System.DateTime.Now - startTime;
+                duration = DateTime.Now - startTime;
             }
 
             this.TimeOut_ms = timeout0;
@@ -491,7 +489,7 @@ namespace Agilent.Etms.MeasurementDrivers
         /// </summary>
         public override bool OperationComplete(int timeout_ms)
         {
-            DateTime startTime = System.DateTime.Now;
+            DateTime startTime = DateTime.Now;
             TimeSpan duration = new TimeSpan();
             bool bOnce = false;
             bool sent = false;
@@ -503,7 +501,6 @@ namespace Agilent.Etms.MeasurementDrivers
             {
                 try
                 {
-                    string s = "";
                     // Written only once; after a read timeout only the read is retried.
                     if (!sent)
                     {
@@ -512,7 +509,7 @@ namespace Agilent.Etms.MeasurementDrivers
                         sent = true;
                     }
 
-                    s = ReadDevice();
+                    ReadDevice();
                     bOnce = true;
                 }
                 catch
@@ -520,7 +517,7 @@ namespace Agilent.Etms.MeasurementDrivers
                     bOnce = false;
                 }
 
-                duration = System.DateTime.Now - startTime;
+                duration = DateTime.Now - startTime;
             }
 
             this.TimeOut_ms = timeout0;
@@ -550,7 +547,7 @@ namespace Agilent.Etms.MeasurementDrivers
             WriteDevice("CALC:MARK1:MAX");
             QueryDevice("CALC:MARK1:Y?", out dut_PowerLevel); OperationComplete();
 
-            DateTime startTime = System.DateTime.Now;
+            DateTime startTime = DateTime.Now;
             TimeSpan duration = new TimeSpan();
             bool bOnce = false;
 
@@ -566,7 +563,7 @@ namespace Agilent.Etms.MeasurementDrivers
                     QueryDevice("CALC:MARK1:Y?", out dut_PowerLevel);
                 }
 
-                duration = System.DateTime.Now - startTime;
+                duration = DateTime.Now - startTime;
             }
             if (!bOnce) {  throw new Exception("Marker Failure after 5 seconds of Attempts"); }
 
@@ -638,7 +635,7 @@ namespace Agilent.Etms.MeasurementDrivers
         /// Only acts when the start and stop frequencies are equal: it sets the DUT, sets 0 dBm,
         /// and records one loss point at that frequency.
         /// </summary>
-        public void CalibrateRangeOverFreq(double startFreq_MHz, double stopFreq_MHz, Agilent.Etms.MeasurementDrivers.Interfaces.DelSetDUT SetDUT)
+        public void CalibrateRangeOverFreq(double startFreq_MHz, double stopFreq_MHz, DelSetDUT SetDUT)
         {
             if (startFreq_MHz == stopFreq_MHz)
             {
@@ -646,9 +643,9 @@ namespace Agilent.Etms.MeasurementDrivers
                 mCenterFrequency_MHz = stopFreq_MHz;
                 FrequencySet_MHz(mCenterFrequency_MHz);
                 RangeSet_dBm(0);
-                System.Threading.Thread.Sleep(1000);
+                Thread.Sleep(1000);
                 CurrentAmplitude();
-                System.Threading.Thread.Sleep(1000);
+                Thread.Sleep(1000);
             }
         }
     }
