@@ -56,8 +56,7 @@ namespace Agilent.Etms.MeasurementDrivers
             }
             set
             {
-                double lFrequency_MHz = Convert.ToDouble(value, CultureInfo.InvariantCulture);
-                WriteDevice(string.Format(CultureInfo.InvariantCulture, "FREQ:CENT {0} MHz", lFrequency_MHz));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "FREQ:CENT {0} MHz", value));
                 mFrequency_MHz = value;
             }
         }
@@ -127,7 +126,7 @@ namespace Agilent.Etms.MeasurementDrivers
             {
                 mResolutionBandwidth_MHz = value;
                 // A value of zero or below selects automatic RBW instead of a fixed bandwidth.
-                if (value <= 0) WriteDevice(string.Format(CultureInfo.InvariantCulture, "BAND:RES:AUTO ON"));
+                if (value <= 0) WriteDevice("BAND:RES:AUTO ON");
                 else WriteDevice(string.Format(CultureInfo.InvariantCulture, "BAND:RES {0} MHZ", value));
             }
         }
@@ -144,7 +143,7 @@ namespace Agilent.Etms.MeasurementDrivers
             {
                 mVideoBandwidth_MHz = value;
                 // A value of zero or below selects automatic VBW.
-                if (value <= 0) WriteDevice(string.Format(CultureInfo.InvariantCulture, "BAND:VID:AUTO ON"));
+                if (value <= 0) WriteDevice("BAND:VID:AUTO ON");
                 else WriteDevice(string.Format(CultureInfo.InvariantCulture, "BAND:VID {0} MHZ", value));
             }
         }
@@ -160,7 +159,7 @@ namespace Agilent.Etms.MeasurementDrivers
             {
                 // Sweep times below 1 µs, including zero and negative values, select automatic
                 // sweep time.
-                if (value < 1e-6) WriteDevice(string.Format(CultureInfo.InvariantCulture, "SWEEP:TIME:AUTO ON"));
+                if (value < 1e-6) WriteDevice("SWEEP:TIME:AUTO ON");
                 else WriteDevice(string.Format(CultureInfo.InvariantCulture, "SWEEP:TIME {0} S", value));
             }
         }
@@ -174,8 +173,8 @@ namespace Agilent.Etms.MeasurementDrivers
             }
             set
             {
-                if (value) WriteDevice(String.Format("INIT:CONT ON"));
-                else WriteDevice(String.Format("INIT:CONT OFF"));
+                if (value) WriteDevice("INIT:CONT ON");
+                else WriteDevice("INIT:CONT OFF");
                 mContinuousSweepState = value;
             }
         }
@@ -192,14 +191,14 @@ namespace Agilent.Etms.MeasurementDrivers
                 mInternalPreampOn = value;
                 if (value)
                 {
-                    WriteDevice(String.Format("POWER:GAIN:STATE ON"));
+                    WriteDevice("POWER:GAIN:STATE ON");
                     // On N90 models the preamp band is also set to full when the preamp is turned
                     // on.
                     if (ModelNumber.Contains("N90"))
                         WriteDevice("POWER:GAIN:BAND FULL");
                 }
                 else
-                    WriteDevice(String.Format("POWER:GAIN:STATE OFF"));
+                    WriteDevice("POWER:GAIN:STATE OFF");
             }
         }
 
@@ -248,11 +247,11 @@ namespace Agilent.Etms.MeasurementDrivers
                 mNumAverage = value;
                 // Averaging is disabled for counts below 2, since a count of 0 or 1 means no
                 // averaging. The count is written before averaging is enabled.
-                if (value < 2) WriteDevice(String.Format("AVERAGE:STATE OFF"));
+                if (value < 2) WriteDevice("AVERAGE:STATE OFF");
                 else
                 {
                     WriteDevice(String.Format("AVERAGE:COUNT {0}", value));
-                    WriteDevice(String.Format("AVERAGE:STATE ON"));
+                    WriteDevice("AVERAGE:STATE ON");
                 }
             }
         }
@@ -272,7 +271,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 mAttenuation_dB = value;
                 // A negative value selects automatic attenuation. Zero and above set a fixed value
                 // in dB.
-                if (value < 0) WriteDevice(String.Format("POWER:ATTENUATION:AUTO ON"));
+                if (value < 0) WriteDevice("POWER:ATTENUATION:AUTO ON");
                 else WriteDevice(String.Format("POWER:ATTENUATION {0} DB", value));
             }
         }
@@ -286,8 +285,7 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             get
             {
-                string lInternalRefState;
-                lInternalRefState = QueryDevice("ROSC:SOUR?");
+                string lInternalRefState = QueryDevice("ROSC:SOUR?");
                 // Only an exact "INT" reply counts as the internal reference. Any other text,
                 // including a reply with surrounding whitespace, reads as external.
                 if (lInternalRefState == "INT")
@@ -347,8 +345,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 // recognized becomes UNSUPPORTED, so it is not queried again.
                 if (mModelType == SpecAnalyzerModelType.UNKNOWN)
                 {
-                    string knownModel = "";
-                    knownModel = QueryDevice("*IDN?");
+                    string knownModel = QueryDevice("*IDN?");
                     if (knownModel.Contains("E4440A") || knownModel.Contains("E4443A") || knownModel.Contains("E4445A") || knownModel.Contains("E4446A") || knownModel.Contains("E4447A") || knownModel.Contains("E4448A"))
                         mModelType = SpecAnalyzerModelType.PSA;
                     else if (knownModel.Contains("N9020A"))
@@ -598,10 +595,8 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             get
             {
-                string lStatus = "";
                 WriteDevice("STAT:OPER?");
-                lStatus = ReadDevice();
-                return lStatus;
+                return ReadDevice();
             }
         }
         [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden), Browsable(false)]
@@ -817,9 +812,9 @@ namespace Agilent.Etms.MeasurementDrivers
             switch (mMarkerType)
             {
                 case "FrequencyCount":
-                    return ((Convert.ToDouble(QueryDevice("CALC:MARK:FCO:X?"), CultureInfo.InvariantCulture)));
+                    return Convert.ToDouble(QueryDevice("CALC:MARK:FCO:X?"), CultureInfo.InvariantCulture);
                 default:
-                    return ((Convert.ToDouble(QueryDevice("CALC:MARK:Y?"), CultureInfo.InvariantCulture)));
+                    return Convert.ToDouble(QueryDevice("CALC:MARK:Y?"), CultureInfo.InvariantCulture);
             }
         }
 
@@ -828,9 +823,9 @@ namespace Agilent.Etms.MeasurementDrivers
             switch (mMarkerType)
             {
                 case "FrequencyCount":
-                    return (Convert.ToDouble(QueryDevice("CALC:MARK:FCO:X?"), CultureInfo.InvariantCulture));
+                    return Convert.ToDouble(QueryDevice("CALC:MARK:FCO:X?"), CultureInfo.InvariantCulture);
                 default:
-                    return (Convert.ToDouble(QueryDevice("CALC:MARK:X?"), CultureInfo.InvariantCulture));
+                    return Convert.ToDouble(QueryDevice("CALC:MARK:X?"), CultureInfo.InvariantCulture);
             }
         }
 
@@ -862,8 +857,8 @@ namespace Agilent.Etms.MeasurementDrivers
                 }
                 // On PSA models the band edges are written as trace point numbers, stop first and
                 // then start.
-                WriteDevice(string.Format(System.Globalization.CultureInfo.InvariantCulture, "CALC:MARK:X:POS:STOP {0}", stop_pointnumber));
-                WriteDevice(string.Format(System.Globalization.CultureInfo.InvariantCulture, "CALC:MARK:X:POS:START {0}", start_pointnumber));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "CALC:MARK:X:POS:STOP {0}", stop_pointnumber));
+                WriteDevice(string.Format(CultureInfo.InvariantCulture, "CALC:MARK:X:POS:START {0}", start_pointnumber));
             }
             else
             {
@@ -959,7 +954,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 {
                     // The alignment query's reply is read to clear it from the output buffer. Its
                     // content is ignored.
-                    string rtn = ReadDevice();
+                    ReadDevice();
                 }
             }
             return true;
@@ -1238,15 +1233,15 @@ namespace Agilent.Etms.MeasurementDrivers
 
         bool RunAllAlignments()
         {
-            int theTime = 30000;
+            int alignmentTime_ms = 30000;
             // On N9030 models a full alignment waits 150 s; other models wait 60 s. The reply is
             // then read before the calibration status is checked.
             if (ModelNumber.Contains("N9030"))
-                theTime = 150000;
+                alignmentTime_ms = 150000;
             else
-                theTime = 60000;
+                alignmentTime_ms = 60000;
             WriteDevice("CAL:ALL?");
-            Thread.Sleep(theTime);
+            Thread.Sleep(alignmentTime_ms);
             ReadDevice();
             int statCal = 0;
             QueryDevice("STAT:QUES:CAL?", out statCal);
