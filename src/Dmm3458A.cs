@@ -59,12 +59,10 @@ namespace Agilent.Etms.MeasurementDrivers
         public double MeasureInput{
             get
             {
-                double measurement = -999;
-                string str = "";
-                DirectIO.ReadDevice(ref str);
+                string reply = "";
+                DirectIO.ReadDevice(ref reply);
                 // Parses with the current culture, and throws if the reply is not a number.
-                measurement = Convert.ToDouble(str);
-                return measurement;
+                return Convert.ToDouble(reply);
            }
         }
     }

@@ -210,12 +210,12 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             // Learned settings are looked up by the frequency's and voltage's ToString text, so
             // only exactly equal values hit the cache.
-            double tmp = GetVoltageToSet(WaveformFrequency_kHz, volts);
+            double voltageToSet = GetVoltageToSet(WaveformFrequency_kHz, volts);
 
-            FunctionGenerator.WaveformAmplitude_Vrms = tmp;
+            FunctionGenerator.WaveformAmplitude_Vrms = voltageToSet;
             // Records the value actually sent so ReadDmm and the learning step associate the
             // reading with it.
-            mLastSetVoltage_V = tmp;
+            mLastSetVoltage_V = voltageToSet;
         }
         /// <summary>
         /// Sets the DC volts on the function generator
@@ -224,10 +224,10 @@ namespace Agilent.Etms.MeasurementDrivers
         void SetDCVolts(double volts)
         {
             // Tells the FunctionGeneratorToUse DC Offset directly - not through the delegate.
-            double tmp = GetVoltageToSet(0, volts);
+            double voltageToSet = GetVoltageToSet(0, volts);
 
-            DcOffset_Volts = tmp;
-            mLastSetVoltage_V = tmp;
+            DcOffset_Volts = voltageToSet;
+            mLastSetVoltage_V = voltageToSet;
         }
 
         /// <summary>
@@ -237,19 +237,19 @@ namespace Agilent.Etms.MeasurementDrivers
         /// <param name="volts">desired volts</param>
         double GetVoltageToSet(double frequency_kHz, double volts)
         {
-            double VValueToSet;
+            double voltageToSet;
             // Use Look Up Table
             if (LearnedSourceSettings.ContainsKey(frequency_kHz.ToString())
                 && LearnedSourceSettings[frequency_kHz.ToString()].ContainsKey(volts.ToString()))
             {
-                VValueToSet = LearnedSourceSettings[frequency_kHz.ToString()][volts.ToString()];
+                voltageToSet = LearnedSourceSettings[frequency_kHz.ToString()][volts.ToString()];
             }
             else
             {
-                VValueToSet = volts;
+                voltageToSet = volts;
             }
 
-            return VValueToSet;
+            return voltageToSet;
         }
         /// <summary>
         /// Reads the DMM.
@@ -270,10 +270,7 @@ namespace Agilent.Etms.MeasurementDrivers
                     break;
             }
             
-            double returnVal = 0;
-            returnVal =  Dmm.MeasureInput;
-
-            return returnVal;
+            return Dmm.MeasureInput;
         }
         /// <summary>
         /// Caches a Nested Dictionary A[Frequency] of B[RMSVolts Desired] = 
@@ -352,21 +349,21 @@ namespace Agilent.Etms.MeasurementDrivers
         /// <param name="desiredVoltage_Vrms">The desired voltage_ volts RMS.</param>
         void LearnSettingForThisAmplitude(double desiredVoltage_Vrms)
         {
-            string frequency_hz;
+            string frequencyKey;
             if (mWaveformType == "DC")
             {
                 // DC entries use key "0", the same key GetVoltageToSet looks up for DC.
-                frequency_hz = "0";
+                frequencyKey = "0";
             }
             else
             {
-                frequency_hz = WaveformFrequency_kHz.ToString();
+                frequencyKey = WaveformFrequency_kHz.ToString();
             }
             Dictionary<string, double> knownAmpsForThisFrequency;
-            if (!LearnedSourceSettings.TryGetValue(frequency_hz, out knownAmpsForThisFrequency))
+            if (!LearnedSourceSettings.TryGetValue(frequencyKey, out knownAmpsForThisFrequency))
             {
                 knownAmpsForThisFrequency = new Dictionary<string, double>();
-                LearnedSourceSettings.Add(frequency_hz, knownAmpsForThisFrequency);
+                LearnedSourceSettings.Add(frequencyKey, knownAmpsForThisFrequency);
             }
             if (knownAmpsForThisFrequency.ContainsKey(desiredVoltage_Vrms.ToString()))
             {

@@ -105,7 +105,7 @@ namespace Agilent.Etms.MeasurementDrivers
                     var command = new StringBuilder("SERVice:SENSor");
                     // The channel's numeric enum value is appended to build the query, giving
                     // "SERVice:SENSor<n>:TYPE?".
-                    int channel = (int)Enum.Parse(typeof(PwrMtrChannel), this.Channel.ToString(), true);
+                    int channel = (int)this.Channel;
                     command.Append(channel.ToString());
                     command.Append(":TYPE?");
                     this.mModelNumber = this.QueryDevice(command.ToString());
@@ -130,7 +130,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 if (this.PowerMeter.SensorSetup.IsSensorESeries(this.Channel))
                 {
                     var command = new StringBuilder("SERVice:SENSor");
-                    int channel = (int)Enum.Parse(typeof(PwrMtrChannel), this.Channel.ToString(), true);
+                    int channel = (int)this.Channel;
                     command.Append(channel.ToString());
                     command.Append(":SNUM?");
                     return this.QueryDevice(command.ToString());
@@ -411,7 +411,7 @@ namespace Agilent.Etms.MeasurementDrivers
         {
             // The reading goes through GetCorrectedPower, which currently returns it unchanged.
             // Read, measure and fetch all share this path.
-            double result = (double)this.PowerMeter.MeasurementAcquisition.ReadExpectedPower(this.Channel);
+            double result = this.PowerMeter.MeasurementAcquisition.ReadExpectedPower(this.Channel);
             return GetCorrectedPower(result);
         }
 
@@ -425,7 +425,7 @@ namespace Agilent.Etms.MeasurementDrivers
         /// If there is an error, it returns 0.0</returns>
         public double MeasPower()
         {
-            double result = (double)this.PowerMeter.MeasurementAcquisition.MeasureExpectedPower(this.Channel);
+            double result = this.PowerMeter.MeasurementAcquisition.MeasureExpectedPower(this.Channel);
             return GetCorrectedPower(result);
         }
 
@@ -440,7 +440,7 @@ namespace Agilent.Etms.MeasurementDrivers
         /// </returns>
         public double FetchPower()
         {
-            double result = (double)this.PowerMeter.MeasurementAcquisition.FetchExpectedPower(this.Channel);
+            double result = this.PowerMeter.MeasurementAcquisition.FetchExpectedPower(this.Channel);
             return GetCorrectedPower(result);
         }
 
@@ -515,7 +515,7 @@ namespace Agilent.Etms.MeasurementDrivers
         /// </returns>
         public string GetError()
         {
-            string error = this.PowerMeter.PwrMtrSystem.SystemErrorMessage; return error;
+            return this.PowerMeter.PwrMtrSystem.SystemErrorMessage;
         }
 
         /// <summary>
@@ -537,9 +537,8 @@ namespace Agilent.Etms.MeasurementDrivers
         /// </returns>
         public int GetErrorNumber()
         {
-            string data = "";
+            string data = GetError();
             int errorNumber = 0;
-            data = GetError();
             try
             {
                 // The error number is the text before the first comma, so "-100,Command error"
@@ -605,7 +604,7 @@ namespace Agilent.Etms.MeasurementDrivers
                 this.PowerMeter.SimpleCommandSet.OPC();
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return false;
             }
